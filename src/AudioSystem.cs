@@ -128,17 +128,13 @@ namespace SelviNia.Audio
         public static AudioSource Spawn2DSource(AudioClip audioClip, float volume, bool play = true)
         {
             AudioSource newSource = SpawnSource();
-            audioSystem.SetAudioSourceBaseValues(newSource, audioClip, volume, AudioChannel.Ui, true);
+            audioSystem.SetAudioSourceBaseValues(newSource, audioClip, volume, AudioChannel.Ui, false);
 
             audioSystem.PlayAudioSource(newSource, play);
 
             return newSource;
         }
 
-        /// <summary>
-        /// Passes is3D false, unlike the overload without a channel, which passes true and so gives
-        /// a 3D source.
-        /// </summary>
         public static AudioSource Spawn2DSource(AudioClip audioClip, float volume, AudioChannel audioChannel, bool play = true)
         {
             AudioSource newSource = SpawnSource();

@@ -66,7 +66,7 @@ namespace SelviNia.Audio
                 sfxSource.rolloffMode = audioSource.rolloffMode;
                 sfxSource.dopplerLevel = audioSource.dopplerLevel;
                 sfxSource.spread = audioSource.spread;
-                // minDistance is not copied and keeps the pool reset value of 1.
+                sfxSource.minDistance = audioSource.minDistance;
                 sfxSource.maxDistance = audioSource.maxDistance;
             }
         }

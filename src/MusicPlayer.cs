@@ -83,6 +83,8 @@ namespace SelviNia.Audio
 
         private void Start()
         {
+            LoadAudioClips();
+
             if (autoStartMusicLoop)
             {
                 AutoStartMusicLoop();
@@ -91,10 +93,16 @@ namespace SelviNia.Audio
 
         /// <summary>
         /// Picks the opening clip at random and records its name so the first looped clip does not
-        /// repeat it. An empty start list leaves nothing to pick.
+        /// repeat it. An empty start list leaves nothing to pick. Waits first until every
+        /// addressable clip has loaded.
         /// </summary>
         private async Task AutoStartMusicLoop()
         {
+            while (loadedClipsCount < addressableStartClips.Count + addressableMusicClips.Count)
+            {
+                await TaskHelper.WaitOrCancel(TaskHelper.DelayTask(0f), cancellationTokenSource);
+            }
+
             var startClip = startClips.GetRandomObjectFromList();
             lastTrackName = startClip.name;
 
@@ -176,6 +184,7 @@ namespace SelviNia.Audio
         private void OnDestroy()
         {
             cancellationTokenSource.Cancel();
+            UnloadAudioClips();
         }
     }
 }

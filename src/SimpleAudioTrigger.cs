@@ -14,11 +14,14 @@ namespace SelviNia.Audio
         [SerializeField] protected bool checkGameObjectActiveState = true;
 
         /// <summary>
-        /// Runs on every enable regardless of the onEnable field.
+        /// Runs on enable only when the onEnable field is set.
         /// </summary>
         private void OnEnable()
         {
-            TriggerAudioSfx();
+            if (onEnable)
+            {
+                TriggerAudioSfx();
+            }
         }
 
         public void TriggerAudioSfx()

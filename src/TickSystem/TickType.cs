@@ -1,0 +1,7 @@
+namespace SelviNia.TickSystem
+{
+    public enum TickType
+    {
+        PerSecond
+    }
+}
