@@ -54,4 +54,3 @@ foreach (GameObject root in new[] { musicPlayer.gameObject, button, door, audioS
     Object.Destroy(root);
 }
 Engine.Run(3f, FrameTime);
-Debug.Log("Done");
