@@ -76,7 +76,7 @@ namespace StandIn
         {
             foreach (Component component in components.ToArray())
             {
-                if (!component.destroyed && component.transform.parent == null)
+                if (!component.destroyed)
                 {
                     Object.Destroy(component.gameObject);
                 }
