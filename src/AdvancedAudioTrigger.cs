@@ -52,9 +52,12 @@ namespace SelviNia.Audio
             }
 
             // These overrides run after the spawn has already called Play, so they change a sound
-            // that is already playing.
+            // that is already playing. Ui and Music keep the flat blend of their 2D source.
             audioSource.pitch = pitch;
-            audioSource.spatialBlend = spatialBlend;
+            if (audioChannel != AudioChannel.Ui && audioChannel != AudioChannel.Music)
+            {
+                audioSource.spatialBlend = spatialBlend;
+            }
             audioSource.rolloffMode = rolloffMode;
             audioSource.dopplerLevel = dopplerLevel;
             audioSource.spread = spread;

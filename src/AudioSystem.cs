@@ -147,7 +147,8 @@ namespace SelviNia.Audio
 
         /// <summary>
         /// Registers the source with its channel's limiter, which despawns it once it stops
-        /// playing; callers should not despawn it again.
+        /// playing; callers should not despawn it again. A source spawned with play false is not
+        /// registered: call StartDespawnTimer once it plays.
         /// </summary>
         public static AudioSource Spawn3DSourceOneShot(Vector3 position, AudioClip audioClip, float volume, AudioChannel audioChannel, bool play = true)
         {
@@ -157,7 +158,10 @@ namespace SelviNia.Audio
 
             audioSystem.PlayAudioSource(newSource, play);
 
-            StartDespawnTimer(newSource);
+            if (play)
+            {
+                StartDespawnTimer(newSource);
+            }
 
             return newSource;
         }
@@ -171,7 +175,10 @@ namespace SelviNia.Audio
 
             audioSystem.PlayAudioSource(newSource, play);
 
-            StartDespawnTimer(newSource);
+            if (play)
+            {
+                StartDespawnTimer(newSource);
+            }
 
             return newSource;
         }
@@ -183,7 +190,10 @@ namespace SelviNia.Audio
 
             audioSystem.PlayAudioSource(newSource, play);
 
-            StartDespawnTimer(newSource);
+            if (play)
+            {
+                StartDespawnTimer(newSource);
+            }
 
             return newSource;
         }
@@ -196,7 +206,10 @@ namespace SelviNia.Audio
 
             audioSystem.PlayAudioSource(newSource, play);
 
-            StartDespawnTimer(newSource);
+            if (play)
+            {
+                StartDespawnTimer(newSource);
+            }
 
             return newSource;
         }
@@ -456,6 +469,7 @@ namespace SelviNia.Audio
                 yield return null;
             }
 
+            newSource.volume = newSourceVolume;
             DespawnSource(oldSource);
         }
 
@@ -502,6 +516,8 @@ namespace SelviNia.Audio
                 yield return null;
             }
 
+            source.volume = 0;
+
             if (despawn)
             {
                 DespawnSource(source);
@@ -529,6 +545,8 @@ namespace SelviNia.Audio
 
                 yield return null;
             }
+
+            audioMixer.SetFloat(exposedParam, Mathf.Log10(targetValue) * 20);
         }
 
         /// <summary>

@@ -93,8 +93,8 @@ namespace SelviNia.Audio
 
         /// <summary>
         /// Picks the opening clip at random and records its name so the first looped clip does not
-        /// repeat it. An empty start list leaves nothing to pick. Waits first until every
-        /// addressable clip has loaded.
+        /// repeat it. An empty start list gives no opening clip, so the loop follows the delay alone.
+        /// Waits first until every addressable clip has loaded.
         /// </summary>
         private async Task AutoStartMusicLoop()
         {
@@ -104,7 +104,10 @@ namespace SelviNia.Audio
             }
 
             var startClip = startClips.GetRandomObjectFromList();
-            lastTrackName = startClip.name;
+            if (startClip != null)
+            {
+                lastTrackName = startClip.name;
+            }
 
             await PlayMusicAfterDelay(startClip, autoStartMusicDelaySeconds, musicVolumeScale);
             // Fire and forget: the loop runs on its own, and its exceptions are logged instead of
@@ -128,8 +131,9 @@ namespace SelviNia.Audio
 
             var loopedClip = default(AudioClip);
 
-            // With a single clip, exclusion would never find another name, so that clip repeats.
-            if (this.musicClips.Count == 1)
+            // With a single clip, exclusion would never find another name, so that clip repeats;
+            // an empty list gives no clip and the loop waits for the next pass.
+            if (this.musicClips.Count <= 1)
             {
                 loopedClip = this.musicClips.GetRandomObjectFromList();
             }

@@ -72,6 +72,10 @@ namespace SelviNia.Audio.Tests
             Scene.Run(1);
             Assert.False(shortShot.gameObject.activeSelf);
             Assert.True(AudioSystem.CanPlayOnShot(AudioChannel.Ui));
+
+            AudioSource later = AudioSystem.Spawn2DSourceOneShot(Scene.Clip("Later", 0.5f), 1, AudioChannel.Sfx, false);
+            Scene.Run(3);
+            Assert.True(later.gameObject.activeSelf);
         }
 
         [Fact]
@@ -132,6 +136,11 @@ namespace SelviNia.Audio.Tests
             Assert.Equal((1f, true), (source.volume, source.gameObject.activeSelf));
             Scene.Run(0.75f);
             Assert.Equal((0f, false), (source.volume, source.gameObject.activeSelf));
+
+            AudioSource other = AudioSystem.Spawn2DSource(Scene.Clip("Other", 9), 1, AudioChannel.Music);
+            AudioSystem.FadeOut(other, 0, false);
+            Scene.Run(0.25f);
+            Assert.Equal((0f, true), (other.volume, other.gameObject.activeSelf));
         }
 
         [Fact]
@@ -145,6 +154,11 @@ namespace SelviNia.Audio.Tests
             Scene.Run(1);
             Assert.False(oldSource.gameObject.activeSelf);
             Assert.Equal((true, 0.6f), (newSource.gameObject.activeSelf, newSource.volume));
+
+            AudioSource nextSource = AudioSystem.Spawn2DSource(Scene.Clip("Next", 9), 0.7f, AudioChannel.Music);
+            AudioSystem.Crossfade(newSource, nextSource, 0);
+            Scene.Run(0.25f);
+            Assert.Equal(0.7f, nextSource.volume);
         }
 
         [Fact]
@@ -158,6 +172,11 @@ namespace SelviNia.Audio.Tests
             Scene.Run(1);
             mixer.GetFloat("MusicVolume", out float decibels);
             Assert.Equal(-20, decibels, 3);
+
+            AudioSystem.FadeAudioMixerVolume(mixer, "MusicVolume", 0, 1);
+            Scene.Run(0.25f);
+            mixer.GetFloat("MusicVolume", out decibels);
+            Assert.Equal(0, decibels, 3);
         }
 
         [Fact]

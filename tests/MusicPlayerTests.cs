@@ -41,6 +41,11 @@ namespace SelviNia.Audio.Tests
             Assert.Equal(0.5f, Assert.Single(scene.Spawned()).volume);
             Assert.Equal("Opening", scene.Played()[0]);
             Assert.True(scene.Played().Skip(1).Count(name => name == "Day") > 2);
+
+            scene = new Scene();
+            Scene.Add<MusicPlayer>().Init(new List<AudioClip> { Scene.Clip("Day", 0.5f) }, 1, true, 0.25f, new Vector2(0.25f, 0.25f));
+            Scene.Run(2);
+            Assert.Contains("Day", scene.Played());
         }
 
         [Fact]

@@ -103,6 +103,9 @@ namespace SelviNia.Audio.Tests
             Assert.Equal(Scene.SpatialSettings(Scene.Template()), Scene.SpatialSettings(source));
             Assert.Equal((clip, new Vector3(2, 0, 0)), (source.clip, source.transform.position));
             Assert.False(AudioSystem.CanPlayOnShot(AudioChannel.Sfx));
+
+            Scene.Add<AdvancedAudioTrigger>("audioClip", clip, "audioChannel", AudioChannel.Music).TriggerAudio();
+            Assert.Equal(0f, scene.Spawned()[1].spatialBlend);
         }
 
         [Fact]
