@@ -129,7 +129,7 @@ namespace SelviNia.Audio
             // range (10, 30) gives 10 to 30 seconds before the next track.
             await TaskHelper.WaitOrCancel(TaskHelper.DelayTask(Helper.RandomRange(pauseRange.x, pauseRange.y) + additionalDelay), cancellationTokenSource);
 
-            var loopedClip = default(AudioClip);
+            AudioClip loopedClip;
 
             // With a single clip, exclusion would never find another name, so that clip repeats;
             // an empty list gives no clip and the loop waits for the next pass.
