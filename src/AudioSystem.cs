@@ -358,11 +358,11 @@ namespace SelviNia.Audio
 
         public static AudioMixerGroup GetAudioMixer(AudioChannel audioChannel)
         {
-            AudioMixerSettings channel = audioSystem.GetAudioMixerSettings(audioChannel);
+            AudioMixerSettings audioMixerSettings = audioSystem.GetAudioMixerSettings(audioChannel);
 
-            if (channel != null)
+            if (audioMixerSettings != null)
             {
-                return channel.audioMixer;
+                return audioMixerSettings.audioMixer;
             }
 
             return null;
