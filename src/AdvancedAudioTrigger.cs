@@ -49,15 +49,14 @@ namespace SelviNia.Audio
             else
             {
                 audioSource = AudioSystem.Spawn3DSourceOneShot(transform.position, audioClip, volume, audioChannel);
+                // Only 3D sources take the spatial blend override; Ui and Music keep the flat
+                // blend of their 2D source.
+                audioSource.spatialBlend = spatialBlend;
             }
 
             // These overrides run after the spawn has already called Play, so they change a sound
-            // that is already playing. Ui and Music keep the flat blend of their 2D source.
+            // that is already playing.
             audioSource.pitch = pitch;
-            if (audioChannel != AudioChannel.Ui && audioChannel != AudioChannel.Music)
-            {
-                audioSource.spatialBlend = spatialBlend;
-            }
             audioSource.rolloffMode = rolloffMode;
             audioSource.dopplerLevel = dopplerLevel;
             audioSource.spread = spread;
